@@ -1,0 +1,22 @@
+namespace Utils.HotTesting
+{
+	/// <summary>
+	/// A named prerequisite; Fullfill attempts it and reports Unmet, Error or Met, with any output
+	/// left in Result.
+	/// </summary>
+	public interface IHotTestPrecondition
+	{
+		string Name { get; }
+		PreconditionState State { get; }
+		TestDependency Dependency { get; }
+		object Result { get; }
+		PreconditionState Fullfill(HotTestManager manager);
+	}
+
+	public enum PreconditionState
+	{
+		Unmet,
+		Error,
+		Met
+	}
+}

@@ -1,0 +1,12 @@
+namespace Utils
+{
+	/// <summary>
+	/// Severity level attached to user-facing messages.
+	/// </summary>
+	public enum MessageType
+	{
+		Information,
+		Warning,
+		Error
+	}
+}

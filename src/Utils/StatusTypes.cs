@@ -1,0 +1,14 @@
+namespace Utils
+{
+	/// <summary>
+	/// Stages a transfer moves through, ending with Stop.
+	/// </summary>
+	public enum StatusTypes
+	{
+		Waiting,
+		Connection,
+		Counting,
+		Transfering,
+		Stop
+	}
+}
