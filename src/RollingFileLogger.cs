@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -290,7 +291,7 @@ internal sealed class RollingFileLogger
             // Sources are cached per name, so repeated calls with the same name return the same
             // instance.
             if (!sources.ContainsKey(sourceName))
-                sources.Add(sourceName, new SmartTraceSource(sourceName, userContext));
+                sources.Add(sourceName, new SmartTraceSource(sourceName, SourceLevels.Off, userContext));
 
             return sources[sourceName];
         }

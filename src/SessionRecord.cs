@@ -43,6 +43,34 @@ internal sealed class SessionRecord
     public string GetDescription() { return description; }
     private void SetDescription(string value) { description = value; }
 
+    public SessionRecord(DateTime time, Guid id, Guid parentId, string name, int level, string host, string description, int processId, string user)
+    {
+        SetTime(time);
+        SetId(id);
+        SetParentId(parentId);
+        SetName(name);
+        SetLevel(level);
+        SetHost(host);
+        SetDescription(description);
+        SetProcessId(processId);
+        SetUser(user);
+    }
+
+    /// <summary>
+    /// Reads a record in the order WriteTo writes it; reading past the end throws.
+    /// </summary>
+    public SessionRecord(BinaryReader reader)
+    {
+        SetTime(DateTime.FromBinary(reader.ReadInt64()));
+        SetProcessId(reader.ReadInt32());
+        SetName(reader.ReadString());
+        SetLevel(reader.ReadInt32());
+        SetId(new Guid(reader.ReadBytes(16)));
+        SetParentId(new Guid(reader.ReadBytes(16)));
+        SetHost(reader.ReadString());
+        SetDescription(reader.ReadString());
+    }
+
     /// <summary>
     /// Writes record into stream
     /// </summary>

@@ -37,6 +37,12 @@ namespace Utils
     {
       #region DontShowIfLastEqualsRule Members
 
+      public DontShowIfLastEqualsRule(ExceptionUserNotifyPolicy policy, Type type)
+        : base(policy)
+      {
+        fillExceptionTypes(new[] { type });
+      }
+
       /// <summary>
       /// Types are keyed by themselves; adding a duplicate throws ArgumentException.
       /// </summary>

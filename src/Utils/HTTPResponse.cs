@@ -7,6 +7,13 @@ namespace Utils
     /// </summary>
     public class HTTPResponse
     {
+        public HTTPResponse(HttpStatusCode responseCode, string redirectUrl, string body)
+        {
+            ResponseCode = responseCode;
+            RedirectUrl = redirectUrl;
+            Body = body;
+        }
+
         public HttpStatusCode ResponseCode { get; private set; }
         public string RedirectUrl { get; private set; }
         public string Body { get; private set; }

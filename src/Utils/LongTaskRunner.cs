@@ -44,6 +44,23 @@ namespace Utils
 		{
 			public LongTaskRunner owner;
 			public Action threadAction;
+
+			/// <summary>
+			/// The thread's body; the owner takes a new call once the action has ended, also when it
+			/// threw.
+			/// </summary>
+			public void Execute()
+			{
+				try
+				{
+					threadAction();
+				}
+				finally
+				{
+					lock (owner.lockObject)
+						owner.running = false;
+				}
+			}
 		}
 	}
 }

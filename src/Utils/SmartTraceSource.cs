@@ -56,7 +56,7 @@ namespace Utils
                     }
                     // Traces are written to a "Traces" subfolder of the logged user's profile
                     // directory.
-                    _traceSource.Listeners.Add(new SmartTraceListener(Path.Combine(userContext.ProfileDirPath, "Traces")));
+                    _traceSource.Listeners.Add(new SmartTraceListener(Path.Combine(userContext.ProfileDirPath, "Traces", name + ".log")));
                 }
             }
         }

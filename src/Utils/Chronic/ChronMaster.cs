@@ -200,7 +200,7 @@ namespace Utils.Chronic
         /// <param name="connected">true pro připojení, false pro ukončení.</param>
         public void RespondToConnectionChanged(bool connected)
         {
-            CurrentConnectionType = connected ? ChronType.connected : ChronType.disconnected;
+            CurrentConnectionType = connected ? ChronType.Connected : ChronType.Disconnected;
         }
     }
 }

@@ -188,7 +188,7 @@ namespace Utils.HotTesting {
                    // A test must match both severity and dependency exactly.
                    if (test.Severity == severity && dependency == test.Dependency) {
                       ++testCount;
-                      if (test.Run(this) == TestResult.Passed) {
+                      if (test.Run(this) == TestOutcome.Success) {
                          ++passCount;
                       }
                    }

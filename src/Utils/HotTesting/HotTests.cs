@@ -81,12 +81,12 @@ namespace Utils.HotTesting
             {
                 this.RunInternal(ctx);
                 ctx.Helper.LogTestResult(this.Name, "PASSED", null);
-                return TestOutcome.SuccessOutcome;
+                return TestOutcome.Success;
             }
             catch (Exception ex)
             {
                 ctx.Helper.LogTestResult(this.Name, "FAILED", ex);
-                return TestOutcome.FailedOutcome;
+                return TestOutcome.Error;
             }
         }
 

@@ -1,8 +1,8 @@
 namespace Utils.HotTesting
 {
 	/// <summary>
-	/// A named prerequisite; Fullfill attempts it and reports Unmet, Error or Met, with any output
-	/// left in Result.
+	/// A named prerequisite; Fullfill attempts it and reports Unmet, Error or Met (AlreadyMet when
+	/// it was met before), with any output left in Result.
 	/// </summary>
 	public interface IHotTestPrecondition
 	{
@@ -17,6 +17,7 @@ namespace Utils.HotTesting
 	{
 		Unmet,
 		Error,
-		Met
+		Met,
+		AlreadyMet
 	}
 }

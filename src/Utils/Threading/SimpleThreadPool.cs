@@ -10,6 +10,11 @@ namespace Utils.Threading
     {
         protected SmartThreadPool _threadPool;
 
+        public SimpleThreadPool(string name, int minThreads, int maxThreads)
+        {
+            Initialize(name, minThreads, maxThreads);
+        }
+
         /// <summary>
         /// Inicializuje threadpool a jeho frontu
         /// </summary>
