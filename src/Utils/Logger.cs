@@ -76,8 +76,8 @@ namespace Utils
 			{
 				if (ctx == null)
 					return trace.GetCurrentPath();
-				if (userTraceList.ContainsKey(ctx.LoggedUserDirectory))
-					return userTraceList[ctx.LoggedUserDirectory].GetCurrentPath();
+				if (userTraceList.ContainsKey(ctx.ProfileDirPath))
+					return userTraceList[ctx.ProfileDirPath].GetCurrentPath();
 				else
 					return null;
 			}

@@ -19,21 +19,27 @@ namespace Utils
         public TransferTestHandle(StreamWriter streamWriter)
         { 
             sw = streamWriter;
-            swTotalTime = new Stopwatch(); 
-            swLapTime = new Stopwatch(); 
+            swTotalTime = Stopwatch.StartNew(); 
+            swLapTime = Stopwatch.StartNew(); 
         }
 
         public void WriteLong(long value)
         {
+            sw.WriteLine(value);
         }
 
 
         public void WriteLap()
         {
+            sw.WriteLine(swLapTime.Elapsed);
+            swLapTime.Restart();
         }
 
         public void Stop()
         {
+            swTotalTime.Stop();
+            swLapTime.Stop();
+            sw.WriteLine(swTotalTime.Elapsed);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Utils.Text
         {
             get { return _emailRegex; }
         }
-        public static readonly Regex MsisdnRegex = new Regex(@"^(\+[0-9]{3})?[0-9 ]{6, 50}$");
+        public static readonly Regex MsisdnRegex = new Regex(@"^(\+[0-9]{3})?[0-9 ]{6,50}$");
         
         /// <summary>
         /// Escapuje znaky specialní pro výraz  [] (třída znaků )
