@@ -37,9 +37,9 @@ internal static class Scrambler
 
             byte prevUsedByte = used[i];
             used[i] ^= (byte)(keyHeadBytef ^ (byte)(nextPassLength + 3) ^ nextKeyShiftByte);
-            // Chaining uses the byte's value before this call, so a second call with the same key
-            // undoes the first only if applied to the whole array as scrambled.
-            nextPassLength = prevUsedByte;
+            // Chaining uses the byte's value before and after this call together, which is the
+            // same in both directions, so a second call with the same key undoes the first.
+            nextPassLength = (byte)(prevUsedByte ^ used[i]);
         }
 
         return used;

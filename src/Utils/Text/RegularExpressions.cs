@@ -56,10 +56,9 @@ namespace Utils.Text
         /// </summary>
         public static string EscapeClassChars(string chars)
         {
-            // Example: "a-z]" becomes "a\-z\]". The backslash is escaped before '[' and '^', and
-            // the escapes added for ']' and '-' come before it in the loop. They stay single
-            // because the backslash step in this string doubles only backslashes already present
-            // in the input.
+            // Example: "a-z]" becomes "a\-z\]". The backslash is escaped first, so the step doubles
+            // only backslashes already present in the input and the escapes added later stay
+            // single.
             string res = chars;
             foreach (Char ch in ClassSpecialChars)
                 res = res.Replace(ch.ToString(), "\\" + ch);
@@ -73,10 +72,9 @@ namespace Utils.Text
         {
             get
             {
-                // The order matters: ']' is handled first and '\' second, so escapes added later
-                // are not doubled. Moving '\' after '-', '[' or '^' would double the escapes added
-                // for them.
-                return "]\\-[^";
+                // The order matters: '\' is handled first, so escapes added later are not doubled.
+                // Moving '\' after another character would double the escapes added for it.
+                return "\\]-[^";
             }
         }
     }
