@@ -207,19 +207,24 @@ namespace Amib.Threading
             }
         }
 
+        /// <summary>
+        /// Cancels the items that have not started; WaitForIdle then waits only for running ones.
+        /// </summary>
         internal void Cancel()
         {
             WorkItem[] items;
             lock (sync)
             {
                 items = unfinished.ToArray();
-                foreach (var item in pending)
-                    unfinished.Remove(item);
                 pending.Clear();
-                Monitor.PulseAll(sync);
             }
             foreach (var item in items)
                 item.Cancel();
+            lock (sync)
+            {
+                unfinished.RemoveAll(item => item.IsCanceled);
+                Monitor.PulseAll(sync);
+            }
         }
 
         public void WaitForIdle()

@@ -46,7 +46,7 @@ namespace Utils.Tests
         {
             var pool = new SimpleThreadPool("cancel", 1, 2);
             var gate = new ManualResetEvent(false);
-            bool secondRan = false;
+            bool secondRan = false, thirdRan = false;
             var blocker = pool.QueueWorkItem(() => gate.WaitOne());
             var second = pool.QueueWorkItem(() => secondRan = true);
 
@@ -61,7 +61,15 @@ namespace Utils.Tests
             Assert.True(second.IsCanceled && second.IsCompleted);
             Assert.False(blocker.Cancel());
             Assert.ThrowsAny<Exception>(() => second.GetResult());
+
+            pool.QueueWorkItem(() => gate.Reset());
+            var third = pool.QueueWorkItem(() => thirdRan = true);
+            pool.Cancel();
+            pool.WaitForIdle();
+            Assert.True(third.IsCanceled);
+            Assert.False(thirdRan);
             pool.Shutdown();
+            pool.WaitForIdle();
         }
 
         [Fact]
