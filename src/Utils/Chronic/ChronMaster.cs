@@ -69,7 +69,10 @@ namespace Utils.Chronic
                 }
                 else
                     lock (sleepLock)
-                        Monitor.Wait(sleepLock, TimeSpan.FromMilliseconds(LastTestExecuted));
+                        // Checked again under sleepLock, so a registration, a change of state or a
+                        // Stop made since the check above is seen here or pulses this wait.
+                        if (IsStarted && (LastTestExecuted = servantsCatalog.GetFirstTimeToTest()) > 0)
+                            Monitor.Wait(sleepLock, TimeSpan.FromMilliseconds(LastTestExecuted));
             }
             // Runs after the loop exits, registering a test time and waking any waiters.
             timeoutSleepingThread();
