@@ -69,6 +69,7 @@ internal sealed class SessionRecord
         SetParentId(new Guid(reader.ReadBytes(16)));
         SetHost(reader.ReadString());
         SetDescription(reader.ReadString());
+        SetUser(reader.ReadString());
     }
 
     /// <summary>
@@ -80,11 +81,10 @@ internal sealed class SessionRecord
         // failure while serializing leaves input untouched.
         MemoryStream target = new MemoryStream();
         BinaryWriter bw = new BinaryWriter(target);
-        // Field order here is the wire format; a reader must read in the same order. User is never
-        // written.
+        // Field order here is the wire format; a reader must read in the same order.
         bw.Write(GetTime().ToBinary());
         bw.Write(GetProcessId());
-        // BinaryWriter.Write(string) throws on null, so name, host and description must be set
+        // BinaryWriter.Write(string) throws on null, so name, host, description and user must be set
         // before calling.
         bw.Write(GetName());
         bw.Write(GetLevel());
@@ -93,6 +93,7 @@ internal sealed class SessionRecord
         bw.Write(GetParentId().ToByteArray());
         bw.Write(GetHost());
         bw.Write(GetDescription());
+        bw.Write(GetUser());
         bw.Flush();
         byte[] buffer = target.ToArray();
         input.Write(buffer, 0, buffer.Length);

@@ -229,7 +229,7 @@ namespace Utils
         {
             try
             {
-                using (ZipFile z = new ZipFile(inputFile))
+                using (ZipFile z = ZipFile.Read(inputFile))
                 {
                     foreach (ZipEntry e in z)
                     {

@@ -117,6 +117,9 @@ namespace Utils
 				case Method.Put:
 					req.Method = "PUT";
 					break;
+				case Method.Delete:
+					req.Method = "DELETE";
+					break;
 			}
 			// Only POST gets a form content type.
 			if (method == Method.Post)
@@ -214,7 +217,7 @@ namespace Utils
 		}
 
 		/// <summary>
-		/// Builds methodName followed by the pairs, e.g. GET gives "svc?a=1&amp;b=2". Keys and
+		/// Builds methodName followed by the pairs, e.g. GET, PUT and DELETE give "svc?a=1&amp;b=2". Keys and
 		/// values are inserted as given, without URL encoding.
 		/// </summary>
 		public Uri ToString(Method method)
@@ -228,7 +231,7 @@ namespace Utils
 				foreach (var s in parameters.Keys)
 					sb.AppendFormat(@"{0}={1}&", s, parameters[s]);
 			}
-			else if (method == Method.Get)
+			else
 			{
 				if (parameters.Keys.Count != 0)
 					sb.Append('?');

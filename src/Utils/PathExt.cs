@@ -25,7 +25,7 @@ namespace Utils
                     // Optional drive letter and leading slash, then one or more segments free of
                     // <>:"|?*, each optionally ending with either slash; an empty string does not
                     // match.
-                    var regex = @"^(?:[a-z]:)?[\\/]?(?:[^<>:""|?*/\\]+[\\/]?)+$";
+                    var regex = @"^(?:[a-z]:)?[\\/]?(?:(?>[^<>:""|?*/\\]+)[\\/]?)+$";
                     _legalPath = new Regex(regex, RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 }
 

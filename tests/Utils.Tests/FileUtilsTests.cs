@@ -62,6 +62,7 @@ namespace Utils.Tests
             File.WriteAllBytes(zip, bytes);
 
             Assert.False(FileUtils.ValidateZipFile(zip));
+            Assert.Throws<FileNotFoundException>(() => FileUtils.ValidateZipFile(Path.Combine(dir, "missing.zip")));
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace Utils.Tests
             Assert.True(PathExt.IsValid(@"c:\dir\file.txt"));
             Assert.False(PathExt.IsValid("dir/fi<le"));
             Assert.False(PathExt.IsValid(""));
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.False(PathExt.IsValid(@"C:\Users\Administrator\Documents\Quarterly report<draft>.docx"));
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 5);
             Assert.True(PathExt.IsValidOrEmpty("  "));
             char s = Path.DirectorySeparatorChar;
             Assert.Equal($"..{s}..{s}x", PathExt.Relativize($"{s}a{s}b{s}c", $"{s}a{s}x"));

@@ -54,8 +54,17 @@ namespace Utils.Tests
             Assert.Contains("<pre class=\"preError\">Missing network configuration. Application fails to start. (2)</pre>", report);
             Assert.DoesNotContain("nightly", report);
             Assert.Contains("Failure! (2) - 1 test(s) passed", report);
+            Assert.Contains("</pre>" + Environment.NewLine + "</td>" + Environment.NewLine + "</tr>", report);
             Assert.Equal("machine", manager.Machine);
             Assert.Same(HotTestManager.Instance, new HotTestManagerProvider().GetManager());
+            try
+            {
+                Assert.True(File.Exists(HotTestManager.Instance.Run(TestSeverity.Basic, TestDependency.NotLogged, "m", "s")));
+            }
+            finally
+            {
+                Directory.Delete("hottest_output", true);
+            }
         }
 
         [Fact]

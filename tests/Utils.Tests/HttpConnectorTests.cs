@@ -87,6 +87,8 @@ namespace Utils.Tests
                 200, null, "got", out var getResponse);
             var post = ServeOnce(root => HTTPConnector.Request(Method.Post, root, new HTTPParameters(null, "a", "1", "b", "2")),
                 200, null, "posted", out var postResponse);
+            var delete = ServeOnce(root => HTTPConnector.Request(Method.Delete, root, new HTTPParameters("svc", "a", "1")),
+                200, null, "deleted", out _);
 
             Assert.Equal("GET", get.Method);
             Assert.Equal("/svc?a=1&b=2", get.Url);
@@ -96,6 +98,7 @@ namespace Utils.Tests
             Assert.Equal("application/x-www-form-urlencoded", post.ContentType);
             Assert.Equal("a=1&b=2", post.Body);
             Assert.Equal("posted", postResponse.Body);
+            Assert.Equal("DELETE /svc?a=1", delete.Method + " " + delete.Url);
             Assert.Throws<ArgumentException>(() => new HTTPParameters("svc", "odd"));
         }
     }

@@ -26,7 +26,7 @@ namespace Utils.Tests
             try
             {
                 listener.Write("written");
-                listener.TraceEvent(new TraceEventCache(), "src", TraceEventType.Warning, 1, "value {0}", 7);
+                listener.TraceEvent(new TraceEventCache(), "orders.source", TraceEventType.Warning, 1, "value {0}", 7);
                 listener.TraceTransfer(new TraceEventCache(), "src", 2, "moving", related);
             }
             finally
@@ -38,7 +38,7 @@ namespace Utils.Tests
             string file = Directory.GetFiles(dir).Single();
             Assert.Matches(@"trace_\d{8}-\d{6}\.bin$", file);
             string text = Decode(file);
-            foreach (string expected in new[] { "written", "value 7", "moving", "Warning", "Transfer", activity.ToString(), Process.GetCurrentProcess().ProcessName })
+            foreach (string expected in new[] { "written", "value 7", "orders.source", "moving", "Warning", "Transfer", activity.ToString(), Process.GetCurrentProcess().ProcessName })
                 Assert.Contains(expected, text);
         }
 

@@ -74,7 +74,7 @@ namespace Utils.Tests
 
                 Config.SetCultureInfo(new CultureInfo("fr-FR"));
                 Assert.Equal("fr", Config.LanguageCode);
-                Assert.Equal("fr", Config.GetCultureInfo().Name);
+                Assert.Equal("fr-FR", Config.GetCultureInfo().Name);
                 Config.SaveAppConfig();
                 AppConfig saved;
                 using (var stream = File.OpenRead(Path.Combine(SettingsFolder, Files.AppConfigFile)))

@@ -53,7 +53,7 @@ namespace Utils.HotTesting {
           get {
              lock (syncRoot) {
                 if (defaultInstance == null) {
-                   defaultInstance = new HotTestManager("hottest_output\\");
+                   defaultInstance = new HotTestManager("hottest_output");
 
                    // Publishes the singleton so other application domains can reach it through the
                    // provider; until Instance is first read, the provider returns null.

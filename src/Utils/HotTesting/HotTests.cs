@@ -202,8 +202,8 @@ namespace Utils.HotTesting
                 this._tw.WriteLine("<td colspan=\"2\">");
                 this._tw.WriteLine("<pre class=\"preError\">" + HttpUtility.HtmlEncode(e.Message) + "</pre>");
                 this._tw.WriteLine("<pre class=\"preStackTrace\">" + HttpUtility.HtmlEncode(e.ToString()) + "</pre>");
-                this._tw.WriteLine("</tr>");
                 this._tw.WriteLine("</td>");
+                this._tw.WriteLine("</tr>");
             }
 
             this._tw.WriteLine("<tr class=\"trRowSeparator\"><td colspan=\"2\">&nbsp;</td></tr>");

@@ -86,6 +86,7 @@ namespace Utils.Translation
 		}
 
 		/// <summary>
+		/// A visible language's two-letter code gives that language's culture ("fr" gives fr-FR).
 		/// Returns null when LanguageCode is unset or not a culture name the framework accepts, so
 		/// callers must handle null.
 		/// </summary>
@@ -96,6 +97,12 @@ namespace Utils.Translation
 			if (LanguageCode == null)
 			{
 				return null;
+			}
+
+			var visible = TranslationProviderLanguage.VisibleLanguages.FirstOrDefault(l => l.GetCulture().TwoLetterISOLanguageName == LanguageCode);
+			if (visible != null)
+			{
+				return visible.GetCulture();
 			}
 
 			try
