@@ -411,7 +411,7 @@ internal sealed class RollingFileLogger
                         totalFilesSize += fileInfo.GetSize();
 
                         // ok, because of size constrains we can still afford this file
-                        if (totalFilesSize <= maxDiskSize && (DateTime.Now - fileInfo.GetTime()) < maxMemAge)
+                        if (totalFilesSize <= maxDiskSize && (DateTime.Now - fileInfo.GetTime()) < maxDiskAge)
                             continue;
 
                         File.Delete(fileInfo.GetPath());

@@ -22,13 +22,17 @@ namespace Utils
 		{
 			get
 			{
-				if (!_errorByFieldName.ContainsKey(fieldName))
-					return null;
-				return _errorByFieldName[fieldName];
+				lock (_locker)
+				{
+					if (!_errorByFieldName.ContainsKey(fieldName))
+						return null;
+					return _errorByFieldName[fieldName];
+				}
 			}
 			set
 			{
-				_errorByFieldName[fieldName] = value;
+				lock (_locker)
+					_errorByFieldName[fieldName] = value;
 			}
 		}
 

@@ -44,7 +44,7 @@ namespace Utils
       }
 
       /// <summary>
-      /// Types are keyed by themselves; adding a duplicate throws ArgumentException.
+      /// Types are keyed by themselves; a type joined again is held once.
       /// </summary>
       private Dictionary<Type, Type> _exceptionTypes;
 
@@ -89,7 +89,7 @@ namespace Utils
         {
           foreach (var t in dontShowRule._exceptionTypes.Values)
           {
-            _exceptionTypes.Add(t, t);
+            _exceptionTypes[t] = t;
           }
         }
 

@@ -10,7 +10,8 @@ namespace Amib.Threading
 {
     /// <summary>
     /// A pool of worker threads: at least minWorkerThreads once started, more on demand up to
-    /// maxWorkerThreads; a thread above the minimum ends after idleTimeout ms without work.
+    /// maxWorkerThreads; a thread above the minimum ends after idleTimeout ms without work. The
+    /// maximum comes before the minimum, and a minimum above the maximum is refused.
     /// </summary>
     public class SmartThreadPool
     {
@@ -25,8 +26,10 @@ namespace Amib.Threading
         private bool started;
         private bool shutdown;
 
-        public SmartThreadPool(int idleTimeout, int minWorkerThreads, int maxWorkerThreads)
+        public SmartThreadPool(int idleTimeout, int maxWorkerThreads, int minWorkerThreads)
         {
+            if (minWorkerThreads > maxWorkerThreads)
+                throw new ArgumentOutOfRangeException(nameof(minWorkerThreads));
             this.idleTimeout = idleTimeout;
             this.minWorkerThreads = minWorkerThreads;
             this.maxWorkerThreads = Math.Max(1, maxWorkerThreads);

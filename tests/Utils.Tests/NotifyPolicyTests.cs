@@ -31,6 +31,7 @@ namespace Utils.Tests
             var policy = new ExceptionUserNotifyPolicy();
             policy.Factory.AddDontShowIfLastEqualsRule(typeof(InvalidOperationException));
             policy.Factory.AddDontShowIfLastEqualsRule(typeof(ArgumentException));
+            policy.Factory.AddDontShowIfLastEqualsRule(typeof(ArgumentException));
             var raised = new ArgumentException();
             policy.PostExceptionRaised(raised);
 

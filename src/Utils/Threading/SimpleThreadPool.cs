@@ -20,9 +20,9 @@ namespace Utils.Threading
         /// </summary>
         private void Initialize(string name, int minThreads, int maxThreads)
         {
-            // The SmartThreadPool constructor takes the idle timeout, minimum thread count and
-            // maximum thread count, in that order.
-            _threadPool = new SmartThreadPool(Int32.MaxValue, minThreads, maxThreads) {Name = name};
+            // The SmartThreadPool constructor takes the idle timeout, maximum thread count and
+            // minimum thread count, in that order.
+            _threadPool = new SmartThreadPool(Int32.MaxValue, maxThreads, minThreads) {Name = name};
             // A work items group with concurrency 1 runs queued actions strictly one at a time in
             // FIFO order, whatever the pool size.
             WorkQueue = _threadPool.CreateWorkItemsGroup(1);

@@ -90,19 +90,19 @@ namespace Welvetix.SmartTracing
         }
 
         /// <summary>
-        /// Converts a binary log back to text, one block per record, until reading a record fails.
+        /// Converts a binary log back to text, one block per record, until the end of the log.
         /// </summary>
         public static void DecodeFile(string inFile, string outFile)
         {
             using (var br = new BinaryReader(File.OpenRead(inFile)))
             using (var outSW = new StreamWriter(outFile))
             {
-                // The loop has no end-of-file test; the exception thrown when a record cannot be
-                // read is the only exit.
+                // The loop has no end-of-file test; the EndOfStreamException thrown at the end of
+                // the log is the only exit.
                 while (true)
                 {
-                    // Any failure, including a corrupt record or an output write error, ends
-                    // decoding silently; records written so far are kept.
+                    // Any other failure, such as a corrupt record or an output write error, reaches
+                    // the caller; records written so far are kept.
                     try
                     {
                         var structuredInfo = new SessionRecord(br);
@@ -125,7 +125,7 @@ namespace Welvetix.SmartTracing
                         outSW.Write(ResourceStrings.GetString(1462224431));
                         outSW.Flush();
                     }
-                    catch (Exception)
+                    catch (EndOfStreamException)
                     {
                         outSW.Flush();
                         outSW.Close();
