@@ -102,7 +102,7 @@ namespace Utils
 		{
 			// parameters must be non-null here, because ToString is called on it at once.
 			var parametersString = parameters.ToString(method);
-			var cadr = method == Method.Post ? address : new Uri(address, parametersString);
+			var cadr = method == Method.Post ? new Uri(address, parameters.methodName ?? "") : new Uri(address, parametersString);
 			var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(cadr);
 			req.KeepAlive = false;
 
@@ -199,7 +199,7 @@ namespace Utils
 	/// </summary>
 	public class HTTPParameters
 	{
-		readonly string methodName;
+		internal readonly string methodName;
 		readonly Dictionary<string, string> parameters = new Dictionary<string, string>();
 
 		/// <summary>Initializes a new instance of the HTTPParameters class.</summary>
@@ -217,26 +217,27 @@ namespace Utils
 		}
 
 		/// <summary>
-		/// Builds methodName followed by the pairs, e.g. GET, PUT and DELETE give "svc?a=1&amp;b=2". Keys and
-		/// values are inserted as given, without URL encoding.
+		/// Builds methodName followed by the pairs, e.g. GET, PUT and DELETE give "svc?a=1&amp;b=2"; POST
+		/// gives the pairs alone, as the form body, and its request goes to methodName. Keys and
+		/// values are URL-encoded.
 		/// </summary>
 		public Uri ToString(Method method)
 		{
 			StringBuilder sb = new StringBuilder();
-			if (!string.IsNullOrEmpty(methodName))
+			if (!string.IsNullOrEmpty(methodName) && method != Method.Post)
 				sb.Append(methodName);
 
 			if (method == Method.Post)
 			{
 				foreach (var s in parameters.Keys)
-					sb.AppendFormat(@"{0}={1}&", s, parameters[s]);
+					sb.AppendFormat(@"{0}={1}&", Uri.EscapeDataString(s), Uri.EscapeDataString(parameters[s] ?? ""));
 			}
 			else
 			{
 				if (parameters.Keys.Count != 0)
 					sb.Append('?');
 				foreach (var s in parameters.Keys)
-					sb.AppendFormat(@"{0}={1}&", s, parameters[s]);
+					sb.AppendFormat(@"{0}={1}&", Uri.EscapeDataString(s), Uri.EscapeDataString(parameters[s] ?? ""));
 			}
 			// Drops the trailing '&'. With no parameters nothing is trimmed, so methodName stays
 			// whole.

@@ -5,9 +5,8 @@ using System.Text;
 namespace Utils
 {
     /// <summary>
-    /// Turns a digest into lowercase hex with one or two digits per byte. Leading zeros are
-    /// dropped, so 0x0A becomes "a". The output length varies, and different digests can give the
-    /// same text.
+    /// Turns a digest into lowercase hex with two digits per byte, so 0x0A becomes "0a". Strings
+    /// are hashed as their UTF-8 bytes.
     /// </summary>
     public class HashToTextConverter
     {
@@ -30,18 +29,16 @@ namespace Utils
         public virtual string ComputeMessageHash(string message)
         {
             string hash = null;
-            // HashAlgorithm instances are not thread-safe. The lock serialises callers of this
-            // overload only, and the byte[] overload below uses the same instance without it.
+            // HashAlgorithm instances are not thread-safe. The lock serialises the callers of both
+            // overloads, which share the instance.
             lock (mHasher)
             {
-                // ASCII encoding turns every non-ASCII character into '?', so strings that differ
-                // only in such characters hash the same.
-                byte[] messageHash = Encoding.ASCII.GetBytes(message);
+                byte[] messageHash = Encoding.UTF8.GetBytes(message);
                 messageHash = mHasher.ComputeHash(messageHash);
                 hash = string.Empty;
                 for (var i = 0; i < messageHash.Length; i++)
                 {
-                    hash += messageHash[i].ToString("x", ci).ToLower(ci);
+                    hash += messageHash[i].ToString("x2", ci).ToLower(ci);
                 }
             }
             return hash;
@@ -54,11 +51,13 @@ namespace Utils
         /// <returns>The hash as a string (hexadecimal character representation)</returns>
         public virtual string ComputeMessageHash(byte[] message)
         {
-            var messageHash = mHasher.ComputeHash(message);
+            byte[] messageHash;
+            lock (mHasher)
+                messageHash = mHasher.ComputeHash(message);
             var hash = string.Empty;
             for (var i = 0; i < messageHash.Length; i++)
             {
-                hash += messageHash[i].ToString("x", ci).ToLower(ci);
+                hash += messageHash[i].ToString("x2", ci).ToLower(ci);
             }
             return hash;
         }

@@ -11,15 +11,17 @@ namespace Utils
                 CharSet = CharSet.Auto)]
         private static extern bool SetProcessWorkingSetSize(
         IntPtr procHandle,
-        int min,
-        int max);
+        IntPtr min,
+        IntPtr max);
 
         public static void ReleaseCurrProcWorkingSet()
         {
-            Process proc = Process.GetCurrentProcess();
-            // Passing -1 for both sizes asks Windows to trim as many pages as possible from the
-            // working set; the pages are not freed, so later access may fault them back in.
-            SetProcessWorkingSetSize(proc.Handle, -1, -1);
+            using (Process proc = Process.GetCurrentProcess())
+            {
+                // Passing -1 for both sizes asks Windows to trim as many pages as possible from the
+                // working set; the pages are not freed, so later access may fault them back in.
+                SetProcessWorkingSetSize(proc.Handle, (IntPtr)(-1), (IntPtr)(-1));
+            }
         }
     }
 }

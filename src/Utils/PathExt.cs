@@ -8,7 +8,7 @@ namespace Utils
 {
     public class PathExt
     {
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         static extern uint GetShortPathName(string lpszLongPath, StringBuilder lpszShortPath, int cchBuffer);
 
         [DllImport("kernel32.dll",

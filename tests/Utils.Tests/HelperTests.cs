@@ -68,8 +68,9 @@ namespace Utils.Tests
             Assert.Equal(new TimeSpan(1, 2, 30, 0), (TimeSpan)mutable);
 
             var converter = new HashToTextConverter(MD5.Create());
-            Assert.Equal("90150983cd24fb0d6963f7d28e17f72", converter.ComputeMessageHash("abc"));
-            Assert.Equal("90150983cd24fb0d6963f7d28e17f72", converter.ComputeMessageHash(new byte[] { 97, 98, 99 }));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", converter.ComputeMessageHash("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", converter.ComputeMessageHash(new byte[] { 97, 98, 99 }));
+            Assert.NotEqual(converter.ComputeMessageHash("\u00e9"), converter.ComputeMessageHash("\u00e8"));
             Assert.Equal("11f189f285f34af684eba20e1ebfb7dd", ComGuids.FormatGuid(ComGuids.ComIdentifier01));
             Assert.Equal("MInfo couldn't find incorrect data (code 5)", Messages.FormatWarning(5));
             Assert.Equal("MInfo found more than one value in selection (code 6)", Messages.FormatError(6));

@@ -83,20 +83,20 @@ namespace Utils.Tests
         [Fact]
         public void RequestWithParametersBuildsQueryOrForm()
         {
-            var get = ServeOnce(root => HTTPConnector.Request(Method.Get, root, new HTTPParameters("svc", "a", "1", "b", "2")),
+            var get = ServeOnce(root => HTTPConnector.Request(Method.Get, root, new HTTPParameters("svc", "a", "1", "b", "2&c")),
                 200, null, "got", out var getResponse);
-            var post = ServeOnce(root => HTTPConnector.Request(Method.Post, root, new HTTPParameters(null, "a", "1", "b", "2")),
+            var post = ServeOnce(root => HTTPConnector.Request(Method.Post, root, new HTTPParameters("svc", "a", "1", "b", "2")),
                 200, null, "posted", out var postResponse);
             var delete = ServeOnce(root => HTTPConnector.Request(Method.Delete, root, new HTTPParameters("svc", "a", "1")),
                 200, null, "deleted", out _);
 
             Assert.Equal("GET", get.Method);
-            Assert.Equal("/svc?a=1&b=2", get.Url);
+            Assert.Equal("/svc?a=1&b=2%26c", get.Url);
             Assert.Equal("got", getResponse.Body);
             Assert.Equal(HttpStatusCode.OK, getResponse.ResponseCode);
             Assert.Equal("POST", post.Method);
             Assert.Equal("application/x-www-form-urlencoded", post.ContentType);
-            Assert.Equal("a=1&b=2", post.Body);
+            Assert.Equal("/svc a=1&b=2", post.Url + " " + post.Body);
             Assert.Equal("posted", postResponse.Body);
             Assert.Equal("DELETE /svc?a=1", delete.Method + " " + delete.Url);
             Assert.Throws<ArgumentException>(() => new HTTPParameters("svc", "odd"));

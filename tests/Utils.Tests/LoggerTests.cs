@@ -58,20 +58,8 @@ namespace Utils.Tests
         {
             string dir = TestLog.NewTempDir();
             string program = new Uri(typeof(CrashProgram).Assembly.CodeBase).LocalPath;
-            var start = new ProcessStartInfo("mono", $"\"{program}\" \"{dir}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardError = true,
-                RedirectStandardOutput = true
-            };
-            start.EnvironmentVariables.Remove("DISPLAY");
-            using (var child = Process.Start(start))
-            {
-                child.StandardOutput.ReadToEnd();
-                string errors = child.StandardError.ReadToEnd();
-                Assert.True(child.WaitForExit(60000));
-                Assert.True(child.ExitCode == 1, errors);
-            }
+            TestLog.RunProgram(program, dir, out int exitCode, out string errors);
+            Assert.True(exitCode == 1, errors);
             string log = TestLog.Read(Path.Combine(dir, "crash.log"));
             Assert.Contains("UnhandledException", log);
             Assert.Contains("crash test", log);
@@ -79,12 +67,18 @@ namespace Utils.Tests
     }
 
     /// <summary>
-    /// The child process of the crash handler's test: the test assembly run as a program.
+    /// The child process of the crash handler's test, and of the language file's test given
+    /// "language": the test assembly run as a program.
     /// </summary>
     public static class CrashProgram
     {
         public static void Main(string[] args)
         {
+            if (args[0] == "language")
+            {
+                Console.Write(Translation.AppConfig.Instance.LanguageCode);
+                return;
+            }
             Logger.Initialize("crash.log", args[0]);
             UnhandledExceptionHandler.Initalize("XXXX failed: {0}", "CrashTest");
             throw new InvalidOperationException("crash test");

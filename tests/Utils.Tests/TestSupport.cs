@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Utils;
 using Xunit;
@@ -34,6 +35,28 @@ namespace Utils.Tests
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
                 return reader.ReadToEnd();
+        }
+
+        /// <summary>
+        /// Runs the test assembly as a program (CrashProgram.Main) under mono; returns its output.
+        /// </summary>
+        public static string RunProgram(string program, string argument, out int exitCode, out string errors)
+        {
+            var start = new ProcessStartInfo("mono", $"\"{program}\" \"{argument}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables.Remove("DISPLAY");
+            using (var child = Process.Start(start))
+            {
+                var output = child.StandardOutput.ReadToEndAsync();
+                errors = child.StandardError.ReadToEnd();
+                Assert.True(child.WaitForExit(60000));
+                exitCode = child.ExitCode;
+                return output.Result;
+            }
         }
     }
 

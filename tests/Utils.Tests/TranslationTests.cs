@@ -91,5 +91,21 @@ namespace Utils.Tests
                 Directory.Delete(SettingsFolder, true);
             }
         }
+
+        [Fact]
+        public void LanguageFileIsReadFromAnInstallFolderWithASpace()
+        {
+            string install = Path.Combine(TestLog.NewTempDir(), "install folder"), bin = Path.Combine(install, "bin");
+            Directory.CreateDirectory(bin);
+            string built = Path.GetDirectoryName(new Uri(typeof(CrashProgram).Assembly.CodeBase).LocalPath);
+            foreach (string file in Directory.GetFiles(built))
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(install, Files.UserLanguageCode), "fr");
+
+            string language = TestLog.RunProgram(Path.Combine(bin, "Utils.Tests.exe"), "language", out int exitCode, out string errors);
+            Assert.True(exitCode == 0, errors);
+            Assert.Equal("fr", language);
+            Directory.Delete(install, true);
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace Utils.Text
         @"""(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21\x23-\x5b\x5d-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])*"")@" +
         @"(?:(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?|\[" +
         @"(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?|" +
-        @"[a-z0-9-]*[a-z0-9]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])$", 
+        @"[a-z0-9-]*[a-z0-9]:(?:[\x01-\x08\x0b\x0c\x0e-\x1f\x21-\x5a\x53-\x7f]|\\[\x01-\x09\x0b\x0c\x0e-\x7f])+)\])\z", 
         RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant);
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Utils.Text
         {
             get { return _emailRegex; }
         }
-        public static readonly Regex MsisdnRegex = new Regex(@"^(\+[0-9]{3})?[0-9 ]{6,50}$");
+        public static readonly Regex MsisdnRegex = new Regex(@"^(\+[0-9]{3})?[0-9 ]{6,50}\z");
         
         /// <summary>
         /// Escapuje znaky specialní pro výraz  [] (třída znaků )

@@ -33,9 +33,9 @@ namespace Utils.Translation
 			UseRichVisualStyles = false;
 
 			// Read from local file
-			var localPath = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).AbsolutePath;
-			// CodeBase is a URI, so its forward slashes are turned back into Windows separators
-			// before the path is combined.
+			var localPath = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath;
+			// CodeBase is a URI; its unescaped local path gets Windows separators before it is
+			// combined.
 			var installPath = Path.GetDirectoryName(Path.GetDirectoryName(localPath)).Replace("/", "\\");
 			if (installPath != null && File.Exists(Path.Combine(installPath, Files.UserLanguageCode)))
 			{
