@@ -334,10 +334,10 @@ internal sealed class RollingFileLogger
                                 return false;
                         })
                         .OrderByDescending(File.GetLastWriteTime);
-                var inMemWithSize2 = inMem.Select(f => new FileEntry<DateTime, long, string>(File.GetLastWriteTime(f), new FileInfo(f).Length, f));
+                var inMemWithSize = inMem.Select(f => new FileEntry<DateTime, long, string>(File.GetLastWriteTime(f), new FileInfo(f).Length, f));
 
                 // the two newest files are always kept
-                filesToReduceSize = inMemWithSize2.Skip(2);
+                filesToReduceSize = inMemWithSize.Skip(2);
 
                 long totalMemFileSize = 0;
                 // generate archive name
@@ -399,12 +399,12 @@ internal sealed class RollingFileLogger
                              return false;
                          })
                          .OrderByDescending(File.GetLastWriteTime);
-                var onDiskWithSize2 = onDisk.Select(f => new FileEntry<DateTime, long, string>(File.GetLastWriteTime(f), new FileInfo(f).Length, f));
+                var onDiskWithSize = onDisk.Select(f => new FileEntry<DateTime, long, string>(File.GetLastWriteTime(f), new FileInfo(f).Length, f));
 
                 // adjust total size of the folder by erasing old files
                 long totalFilesSize = 0;
 
-                foreach (var fileInfo in onDiskWithSize2)
+                foreach (var fileInfo in onDiskWithSize)
                 {
                     try
                     {

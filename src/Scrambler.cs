@@ -5,43 +5,43 @@
 internal static class Scrambler
 {
     /// <summary>
-    /// Шифрует или расшифровывает массив used, используя crtKey в качестве ключа, и возвращает тот же массив.
+    /// Шифрует или расшифровывает массив data, используя key в качестве ключа, и возвращает тот же массив.
     /// </summary>
-    /// <param name="crtKey"></param>
-    /// <param name="used"></param>
+    /// <param name="key"></param>
+    /// <param name="data"></param>
     /// <returns></returns>
-    public static byte[] Scramble(byte[] crtKey, byte[] used)
+    public static byte[] Scramble(byte[] key, byte[] data)
     {
-        byte keyHeadBytef = crtKey[1];
-        int pass = used.Length;
+        byte keyByte = key[1];
+        int length = data.Length;
 
         // The array length is mixed into the starting state, so the same key scrambles arrays of
         // different lengths differently.
-        byte nextPassLength = (byte)(pass + 11 ^ keyHeadBytef + 7);
+        byte chain = (byte)(length + 11 ^ keyByte + 7);
 
-        uint m = ((uint)crtKey[0] | (uint)crtKey[2] << 8) + ((uint)nextPassLength << 3);
-        ushort nextKeyEvenShiftByte = 0;
+        uint state = ((uint)key[0] | (uint)key[2] << 8) + ((uint)chain << 3);
+        ushort randomBits = 0;
 
         // A new generator value is drawn every second byte and its two bytes are used in turn, low
         // byte first.
-        for (int i = 0; i < pass; i++)
+        for (int i = 0; i < length; i++)
         {
             if ((i & 1) == 0)
             {
-                m = m * 214013 + 2531011;
-                nextKeyEvenShiftByte = (ushort)(m >> 16);
+                state = state * 214013 + 2531011;
+                randomBits = (ushort)(state >> 16);
             }
 
-            byte nextKeyShiftByte = (byte)nextKeyEvenShiftByte;
-            nextKeyEvenShiftByte >>= 8;
+            byte randomByte = (byte)randomBits;
+            randomBits >>= 8;
 
-            byte prevUsedByte = used[i];
-            used[i] ^= (byte)(keyHeadBytef ^ (byte)(nextPassLength + 3) ^ nextKeyShiftByte);
+            byte inputByte = data[i];
+            data[i] ^= (byte)(keyByte ^ (byte)(chain + 3) ^ randomByte);
             // Chaining uses the byte's value before and after this call together, which is the
             // same in both directions, so a second call with the same key undoes the first.
-            nextPassLength = (byte)(prevUsedByte ^ used[i]);
+            chain = (byte)(inputByte ^ data[i]);
         }
 
-        return used;
+        return data;
     }
 }

@@ -23,9 +23,9 @@ internal sealed class SessionRecord
     public string GetName() { return name; }
     private void SetName(string value) { name = value; }
 
-    private int level;
-    public int GetLevel() { return level; }
-    private void SetLevel(int value) { level = value; }
+    private int threadId;
+    public int GetThreadId() { return threadId; }
+    private void SetThreadId(int value) { threadId = value; }
 
     private string user;
     public string GetUser() { return user; }
@@ -35,24 +35,24 @@ internal sealed class SessionRecord
     public string GetHost() { return host; }
     private void SetHost(string value) { host = value; }
 
-    private int processId;
-    public int GetProcessId() { return processId; }
-    private void SetProcessId(int value) { processId = value; }
+    private int eventType;
+    public int GetEventType() { return eventType; }
+    private void SetEventType(int value) { eventType = value; }
 
     private string description;
     public string GetDescription() { return description; }
     private void SetDescription(string value) { description = value; }
 
-    public SessionRecord(DateTime time, Guid id, Guid parentId, string name, int level, string host, string description, int processId, string user)
+    public SessionRecord(DateTime time, Guid id, Guid parentId, string name, int threadId, string host, string description, int eventType, string user)
     {
         SetTime(time);
         SetId(id);
         SetParentId(parentId);
         SetName(name);
-        SetLevel(level);
+        SetThreadId(threadId);
         SetHost(host);
         SetDescription(description);
-        SetProcessId(processId);
+        SetEventType(eventType);
         SetUser(user);
     }
 
@@ -62,9 +62,9 @@ internal sealed class SessionRecord
     public SessionRecord(BinaryReader reader)
     {
         SetTime(DateTime.FromBinary(reader.ReadInt64()));
-        SetProcessId(reader.ReadInt32());
+        SetEventType(reader.ReadInt32());
         SetName(reader.ReadString());
-        SetLevel(reader.ReadInt32());
+        SetThreadId(reader.ReadInt32());
         SetId(new Guid(reader.ReadBytes(16)));
         SetParentId(new Guid(reader.ReadBytes(16)));
         SetHost(reader.ReadString());
@@ -83,11 +83,11 @@ internal sealed class SessionRecord
         BinaryWriter bw = new BinaryWriter(target);
         // Field order here is the wire format; a reader must read in the same order.
         bw.Write(GetTime().ToBinary());
-        bw.Write(GetProcessId());
+        bw.Write(GetEventType());
         // BinaryWriter.Write(string) throws on null, so name, host, description and user must be set
         // before calling.
         bw.Write(GetName());
-        bw.Write(GetLevel());
+        bw.Write(GetThreadId());
         // Each Guid is written as its raw 16 bytes with no length prefix.
         bw.Write(GetId().ToByteArray());
         bw.Write(GetParentId().ToByteArray());

@@ -195,7 +195,7 @@ namespace Utils
         public static string CalculateHashSum(Stream stream)
         {
             var buffer = new byte[10240];
-            var buffer2 = new byte[buffer.Length];
+            var outputBuffer = new byte[buffer.Length];
             using (var hashAlgorithm = MD5.Create())
             {
                 hashAlgorithm.Initialize();
@@ -213,7 +213,7 @@ namespace Utils
                     }
 
                     // Continue hashing the data.
-                    hashAlgorithm.TransformBlock(buffer, 0, num, buffer2, 0);
+                    hashAlgorithm.TransformBlock(buffer, 0, num, outputBuffer, 0);
                 }
 
                 return MathUtils.ConvertHashTable(hashAlgorithm.Hash);

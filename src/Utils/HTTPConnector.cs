@@ -61,16 +61,16 @@ namespace Utils
 					string location = res.Headers["Location"];
 					using (var resultStream = new MemoryStream())
 					{
-						using (var responsecStream = res.GetResponseStream())
+						using (var responseStream = res.GetResponseStream())
 						{
-							var globalBuffer = new byte[1024];
+							var buffer = new byte[1024];
 
 							int count;
-							while ((count = responsecStream.Read(globalBuffer, 0, globalBuffer.Length)) != -1)
+							while ((count = responseStream.Read(buffer, 0, buffer.Length)) != -1)
 							{
 								if (count == 0)
 								{
-									var b = responsecStream.ReadByte();
+									var b = responseStream.ReadByte();
 									if (b == -1)
 										break;
 									else if (b == 0)
@@ -78,7 +78,7 @@ namespace Utils
 									else
 										resultStream.WriteByte((byte)b);
 								}
-								resultStream.Write(globalBuffer, 0, count);
+								resultStream.Write(buffer, 0, count);
 							}
 							// The whole body is decoded as UTF-8 whatever charset the response
 							// declares.
@@ -101,9 +101,9 @@ namespace Utils
 		public static HTTPResponse Request(Method method, Uri address, HTTPParameters parameters)
 		{
 			// parameters must be non-null here, because ToString is called on it at once.
-			var parametersString = parameters.ToString(method);
-			var cadr = method == Method.Post ? new Uri(address, parameters.methodName ?? "") : new Uri(address, parametersString);
-			var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(cadr);
+			var parametersUri = parameters.ToString(method);
+			var requestAddress = method == Method.Post ? new Uri(address, parameters.methodName ?? "") : new Uri(address, parametersUri);
+			var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(requestAddress);
 			req.KeepAlive = false;
 
 			switch (method)
@@ -131,7 +131,7 @@ namespace Utils
 			{
 				if (method == Method.Post)
 				{
-					data = Encoding.UTF8.GetBytes(parametersString.ToString());
+					data = Encoding.UTF8.GetBytes(parametersUri.ToString());
 					req.ContentLength = data.Length;
 				}
 			}
@@ -153,16 +153,16 @@ namespace Utils
 					string location = res.Headers["Location"];
 					using (var resultStream = new MemoryStream())
 					{
-						using (var responsecStream = res.GetResponseStream())
+						using (var responseStream = res.GetResponseStream())
 						{
-							var globalBuffer = new byte[1024];
+							var buffer = new byte[1024];
 
 							int count;
-							while ((count = responsecStream.Read(globalBuffer, 0, globalBuffer.Length)) != -1)
+							while ((count = responseStream.Read(buffer, 0, buffer.Length)) != -1)
 							{
 								if (count == 0)
 								{
-									var b = responsecStream.ReadByte();
+									var b = responseStream.ReadByte();
 									if (b == -1)
 										break;
 									else if (b == 0)
@@ -170,7 +170,7 @@ namespace Utils
 									else
 										resultStream.WriteByte((byte)b);
 								}
-								resultStream.Write(globalBuffer, 0, count);
+								resultStream.Write(buffer, 0, count);
 							}
 							var serverAnswer = Encoding.UTF8.GetString(resultStream.ToArray());
 							var hr = new HTTPResponse(status, location, serverAnswer);

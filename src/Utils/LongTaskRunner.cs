@@ -19,10 +19,10 @@ namespace Utils
 		/// preThreadStartAction runs on the caller's thread, under the lock, before the thread
 		/// starts.
 		/// </summary>
-		public void Run(Action preThreadStartAction, Action threadActionAction)
+		public void Run(Action preThreadStartAction, Action threadAction)
 		{
 			var context = new RunContext();
-			context.threadAction = threadActionAction;
+			context.threadAction = threadAction;
 			context.owner = this;
 			lock (lockObject)
 			{

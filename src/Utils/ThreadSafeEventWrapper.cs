@@ -90,7 +90,7 @@ namespace Utils
         {
             EventHandler<TEventArgs> eventToRaiseStatic;
             List<EventHandler<TEventArgs>> eventsToRaiseDynamic = new List<EventHandler<TEventArgs>>();
-            List<EventHandler<TEventArgs>> remuvedEvents = new List<EventHandler<TEventArgs>>();
+            List<EventHandler<TEventArgs>> removedEvents = new List<EventHandler<TEventArgs>>();
             // Handlers are copied under the lock and invoked outside it, so a handler may add or
             // remove handlers without deadlocking.
             lock (dataLock) // kopie handlerů pod zámkem
@@ -116,17 +116,17 @@ namespace Utils
                 }
                 catch (SocketException exception)
                 {   // Nedostupný příjemce je odregistrován, výjimka se znovu nevyvolává
-                    remuvedEvents.Add(handler);
+                    removedEvents.Add(handler);
                     Logger.WriteException(exception);
                 }
                 catch (RemotingException exception)
                 {   // Nedostupný příjemce je odregistrován, výjimka se znovu nevyvolává
-                    remuvedEvents.Add(handler);
+                    removedEvents.Add(handler);
                     Logger.WriteException(exception);
                 }
             }
             // Odregistrace dynamických událostí
-            lock (dataLock) foreach (EventHandler<TEventArgs> handler in remuvedEvents) 
+            lock (dataLock) foreach (EventHandler<TEventArgs> handler in removedEvents) 
                 eventDynamic.Remove(handler);
         }
     }

@@ -57,8 +57,8 @@ namespace Utils.Chronic
 
                 // A value of zero or less means a test is due now; otherwise it is the wait in
                 // milliseconds.
-                double LastTestExecuted = servantsCatalog.GetFirstTimeToTest();
-                if (LastTestExecuted <= 0)
+                double timeToTest = servantsCatalog.GetFirstTimeToTest();
+                if (timeToTest <= 0)
                 {
                     // Iterates a copy so servants can be registered or unregistered while serving.
                     foreach (ChronServant servant in servantsCatalog.getCopyOfServantsCollection())
@@ -71,8 +71,8 @@ namespace Utils.Chronic
                     lock (sleepLock)
                         // Checked again under sleepLock, so a registration, a change of state or a
                         // Stop made since the check above is seen here or pulses this wait.
-                        if (IsStarted && (LastTestExecuted = servantsCatalog.GetFirstTimeToTest()) > 0)
-                            Monitor.Wait(sleepLock, TimeSpan.FromMilliseconds(LastTestExecuted));
+                        if (IsStarted && (timeToTest = servantsCatalog.GetFirstTimeToTest()) > 0)
+                            Monitor.Wait(sleepLock, TimeSpan.FromMilliseconds(timeToTest));
             }
             // Runs after the loop exits, registering a test time and waking any waiters.
             timeoutSleepingThread();

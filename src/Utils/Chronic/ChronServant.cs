@@ -23,23 +23,23 @@ namespace Utils.Chronic
         private readonly object _servantLock = new object();
         private readonly object _stateLock = new object();
 
-        private readonly DateTime _nextLaunch = _default;
+        private readonly DateTime _start = _default;
 
         private readonly TimeSpan _delay = TimeSpan.FromDays(365.0);
 
         private readonly ChronType _type = ChronType.All;
-        private DateTime _lastLaunch = _default;
+        private DateTime _nextLaunch = _default;
         private bool _registered;
         private ServantRestDelayStrategy _restDelayStrategy;
 
         /// <summary>
-        /// _lastLaunch starts at start, so the first run is due at start. After that it always
+        /// _nextLaunch starts at start, so the first run is due at start. After that it always
         /// holds the next due time, which millisecondsToNextLaunchFromDate reads.
         /// </summary>
         protected ChronServant(DateTime start, TimeSpan every, ChronType type, ServantRestDelayStrategy restStrategy, string name)
         {
-            _nextLaunch = start;
-            _lastLaunch = _nextLaunch;
+            _start = start;
+            _nextLaunch = _start;
             _delay = every;
             _type = type;
             _name = name;
@@ -62,18 +62,18 @@ namespace Utils.Chronic
         /// start 10:00, every 15 min and now 10:40 gives 10:45. every must be positive, or this
         /// loop does not end.
         /// </summary>
-        private void postponeLastLaunch()
+        private void postponeNextLaunch()
         {
             switch (_restDelayStrategy)
             {
                 case ServantRestDelayStrategy.SinceWorkBegin:
-                    while (_lastLaunch <= DateTime.UtcNow)
+                    while (_nextLaunch <= DateTime.UtcNow)
                     {
-                        _lastLaunch = _lastLaunch.Add(_delay);
+                        _nextLaunch = _nextLaunch.Add(_delay);
                     }
                     break;
                 case ServantRestDelayStrategy.SinceWorkFinished:
-                    _lastLaunch = DateTime.UtcNow.Add(_delay);
+                    _nextLaunch = DateTime.UtcNow.Add(_delay);
                     break;
             }
         }
@@ -86,7 +86,7 @@ namespace Utils.Chronic
         private void serve(ServantAction c)
         {
             if (_restDelayStrategy == ServantRestDelayStrategy.SinceWorkBegin)
-                postponeLastLaunch();
+                postponeNextLaunch();
             try
             {
                 c();
@@ -94,7 +94,7 @@ namespace Utils.Chronic
             finally
             {
                 if (_restDelayStrategy == ServantRestDelayStrategy.SinceWorkFinished)
-                    postponeLastLaunch();
+                    postponeNextLaunch();
             }
         }
         public void ServeExclusiveWithWaiting()
@@ -134,7 +134,7 @@ namespace Utils.Chronic
         /// </summary>
         public double millisecondsToNextLaunchFromDate(DateTime checkTime)
         {
-            return _lastLaunch.Subtract(checkTime).TotalMilliseconds;
+            return _nextLaunch.Subtract(checkTime).TotalMilliseconds;
         }
         protected void WriteDebugText(string format, params object[] args)
         {

@@ -139,37 +139,37 @@ namespace Utils.Helpers
         /// </summary>
         private static void GetNetApiMachineSid(string system, string Account, out string SID, out string referencedDomainName, out short eUse)
         {
-            var cbSid = 256;
+            var cchReferencedDomainName = 256;
             SID = string.Empty;
             referencedDomainName = string.Empty;
             eUse = 0;
-            var lpbSid = 0;
+            var cbSid = 0;
             var lpSid = IntPtr.Zero;
 
             //Determine the size of the ReferencedDomainName buffer
 
-            var bSuccess0 = AccountLookupNative.LookupAccountName(system, Account, lpSid, ref lpbSid, null, ref cbSid, ref eUse) != 0;
+            var sizingCallSucceeded = AccountLookupNative.LookupAccountName(system, Account, lpSid, ref cbSid, null, ref cchReferencedDomainName, ref eUse) != 0;
 
-            if (!bSuccess0)
+            if (!sizingCallSucceeded)
             {
-                var dwErrCode0 = Marshal.GetLastWin32Error();
+                var errorCode = Marshal.GetLastWin32Error();
                 // 122 is ERROR_INSUFFICIENT_BUFFER, the expected result of the sizing call.
-                if (122 == dwErrCode0)
+                if (122 == errorCode)
                 {
                     //Allocate ReferencedDomainName buffer
-                    var sbRefDomain = new StringBuilder(cbSid);
+                    var sbRefDomain = new StringBuilder(cchReferencedDomainName);
 
                     // Hey, we need to know the SID as well....
-                    lpSid = Marshal.AllocHGlobal(lpbSid);
+                    lpSid = Marshal.AllocHGlobal(cbSid);
 
                     // Second call, to get the SID translated
-                    var bSuccess1 = AccountLookupNative.LookupAccountName(system, Account, lpSid, ref lpbSid, sbRefDomain, ref cbSid, ref eUse) != 0;
+                    var lookupSucceeded = AccountLookupNative.LookupAccountName(system, Account, lpSid, ref cbSid, sbRefDomain, ref cchReferencedDomainName, ref eUse) != 0;
 
-                    if (bSuccess1)
+                    if (lookupSucceeded)
                     {
-                        var binarySid = new byte[lpbSid];
+                        var binarySid = new byte[cbSid];
                         referencedDomainName = sbRefDomain.ToString();
-                        Marshal.Copy(lpSid, binarySid, 0, lpbSid);
+                        Marshal.Copy(lpSid, binarySid, 0, cbSid);
                         var sidObj = new SecurityIdentifier(binarySid, 0);
                         SID = sidObj.ToString();
                     }

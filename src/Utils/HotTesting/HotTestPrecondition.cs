@@ -12,20 +12,20 @@ namespace Utils.HotTesting
 		PreconditionState state;
 		object result;
 		string name;
-		TestDependency ts;
+		TestDependency dependency;
 		protected abstract object FullfillInternal(HotTestManager manager);
 
 		public HotTestPrecondition(string name, TestDependency dependency)
 		{
 			this.name = name;
-			this.ts = dependency;
+			this.dependency = dependency;
 		}
 
 		public PreconditionState State { get { lock (lockObj) return state; } }
 
 		public object Result { get { lock (lockObj) return result; } }
 
-		public TestDependency Dependency { get { return this.ts; } }
+		public TestDependency Dependency { get { return this.dependency; } }
 
 		/// <summary>
 		/// Проверяет предусловие и переводит его в состояние met или error.

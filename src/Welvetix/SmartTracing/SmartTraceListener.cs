@@ -110,14 +110,13 @@ namespace Welvetix.SmartTracing
                         outSW.Write(ResourceStrings.GetString(1462223876));
                         outSW.Write(ResourceStrings.GetString(1462224808));
                         outSW.Write(ResourceStrings.GetString(1462224821));
-                        // The value passed as a process id is cast to TraceEventType, so an
-                        // unknown number prints as a plain integer.
-                        outSW.Write(ResourceStrings.GetString(1462224792), Enum.ToObject(typeof(TraceEventType), structuredInfo.GetProcessId()).ToString());
+                        // An unknown event type prints as a plain integer.
+                        outSW.Write(ResourceStrings.GetString(1462224792), Enum.ToObject(typeof(TraceEventType), structuredInfo.GetEventType()).ToString());
                         outSW.Write(ResourceStrings.GetString(1462224894));
                         outSW.Write(ResourceStrings.GetString(1462224839), structuredInfo.GetTime().ToString());
                         outSW.Write(ResourceStrings.GetString(1462224701), (object)structuredInfo.GetDescription());
                         outSW.Write(ResourceStrings.GetString(1462224646), structuredInfo.GetId().ToString());
-                        outSW.Write(ResourceStrings.GetString(1462224764), (object)structuredInfo.GetName(), (object)0, (object)structuredInfo.GetLevel());
+                        outSW.Write(ResourceStrings.GetString(1462224764), (object)structuredInfo.GetName(), (object)0, (object)structuredInfo.GetThreadId());
                         outSW.Write(ResourceStrings.GetString(1462224560));
                         outSW.Write(ResourceStrings.GetString(1462224515), (object)structuredInfo.GetUser());
                         outSW.Write(ResourceStrings.GetString(1462224608));
