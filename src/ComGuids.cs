@@ -61,7 +61,6 @@ internal sealed class ComGuids
         string full = id.ToString("N");
         // Offsets 0,8,12,16..30 with lengths 8,4,4 and then 2 each cover all 32 characters with no
         // gaps.
-        string code = String.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}{10}", full.Substring(0, 8), full.Substring(8, 4), full.Substring(12, 4), full.Substring(16, 2), full.Substring(18, 2), full.Substring(20, 2), full.Substring(22, 2), full.Substring(24, 2), full.Substring(26, 2), full.Substring(28, 2), full.Substring(30, 2));
-        return code;
+        return String.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}{10}", full.Substring(0, 8), full.Substring(8, 4), full.Substring(12, 4), full.Substring(16, 2), full.Substring(18, 2), full.Substring(20, 2), full.Substring(22, 2), full.Substring(24, 2), full.Substring(26, 2), full.Substring(28, 2), full.Substring(30, 2));
     }
 }

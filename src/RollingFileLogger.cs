@@ -143,7 +143,7 @@ internal sealed class RollingFileLogger
                     try
                     {
                         string fileName = Path.Combine(logDirectory, fname);
-                        writer = new StreamWriter(new FileStream(Path.Combine(logDirectory, fname), FileMode.Append, FileAccess.Write, FileShare.Read));
+                        writer = new StreamWriter(new FileStream(fileName, FileMode.Append, FileAccess.Write, FileShare.Read));
                         // currentSize starts from the existing length so the roll-over limit
                         // counts bytes already on disk.
                         currentSize = new FileInfo(fileName).Length;
@@ -192,8 +192,7 @@ internal sealed class RollingFileLogger
     /// </summary>
     private void WriteToStream(Action action)
     {
-        string m = ResourceStrings.ht(1462230091);
-        Write(string.Format(m, System.Threading.Thread.CurrentThread.ManagedThreadId, System.Threading.Thread.CurrentThread.Name, DateTime.Now.ToString(ResourceStrings.ht(1462230952))));
+        Write(string.Format(ResourceStrings.ht(1462230091), System.Threading.Thread.CurrentThread.ManagedThreadId, System.Threading.Thread.CurrentThread.Name, DateTime.Now.ToString(ResourceStrings.ht(1462230952))));
         action.Invoke();
         writer.Flush();
     }

@@ -24,18 +24,16 @@ namespace Utils
         /// </summary>
         public static  void ReportActionOnConsole(Action action, string actionName)
         {
-            DateTime beginTime, endTime;
-            Console.WriteLine("[Actions][{0}] {1}", (beginTime = DateTime.Now).ToString("HH:mm:ss"), actionName);
+            Console.WriteLine("[Actions][{0}] {1}", DateTime.Now.ToString("HH:mm:ss"), actionName);
             var sw = new Stopwatch();
             sw.Start();
             action();
             sw.Stop();
-            Console.WriteLine("[Actions][{0}] {1} in {2}ms", (endTime = DateTime.Now).ToString("HH:mm:ss"), actionName, sw.ElapsedMilliseconds);
+            Console.WriteLine("[Actions][{0}] {1} in {2}ms", DateTime.Now.ToString("HH:mm:ss"), actionName, sw.ElapsedMilliseconds);
         }
         public static T ReportActionOnConsole<T>(Func<T> action, string actionName)
         {
-            DateTime beginTime;
-            Console.WriteLine("[Actions][{0}] {1}", (beginTime = DateTime.Now).ToString("HH:mm:ss"), actionName);
+            Console.WriteLine("[Actions][{0}] {1}", DateTime.Now.ToString("HH:mm:ss"), actionName);
             var sw = new Stopwatch();
             sw.Start();
             var res = action();

@@ -83,8 +83,7 @@ namespace Utils
 							// The whole body is decoded as UTF-8 whatever charset the response
 							// declares.
 							var serverAnswer = Encoding.UTF8.GetString(resultStream.ToArray());
-							var hr = new HTTPResponse(status, location, serverAnswer);
-							return hr;
+							return new HTTPResponse(status, location, serverAnswer);
 						}
 					}
 				}
@@ -173,8 +172,7 @@ namespace Utils
 								resultStream.Write(buffer, 0, count);
 							}
 							var serverAnswer = Encoding.UTF8.GetString(resultStream.ToArray());
-							var hr = new HTTPResponse(status, location, serverAnswer);
-							return hr;
+							return new HTTPResponse(status, location, serverAnswer);
 						}
 					}
 				}

@@ -65,8 +65,7 @@ namespace Utils
 			{
 				if (loggedUserContext == null)
 					trace.GetSource(traceName);
-				var result = GetTraceForLoggedUser(loggedUserContext).GetSource(traceName);
-				return result;
+				return GetTraceForLoggedUser(loggedUserContext).GetSource(traceName);
 			}
 		}
 

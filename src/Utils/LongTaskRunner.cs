@@ -29,8 +29,7 @@ namespace Utils
 				if (!allowMultipleCalls && running)
 					return;
 
-				ThreadStart ts = context.Execute;
-				var thread = new Thread(ts);
+				var thread = new Thread(context.Execute);
 				// A background thread does not keep the process alive.
 				thread.IsBackground = true;
 				running = true;

@@ -13,8 +13,7 @@ namespace Utils
 
 			if (urlParts.Length > 0)
 			{
-				String newUrl = String.Join("/", urlParts, 0, urlParts.Length - 1);
-				return newUrl;
+				return String.Join("/", urlParts, 0, urlParts.Length - 1);
 			}
 			return String.Empty;
 		}

@@ -65,7 +65,7 @@ namespace Utils.Threading
         {
             // Blocks until the item finishes. An exception thrown by the work item is rethrown
             // here to the caller.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).GetResult();
+            return _workItemResult.GetResult();
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Utils.Threading
         public object GetResult(int millisecondsTimeout, bool exitContext)
         {
             // A timeout raises WorkItemTimeoutException instead of returning a value.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).GetResult(millisecondsTimeout, exitContext);
+            return _workItemResult.GetResult(millisecondsTimeout, exitContext);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Utils.Threading
         public object GetResult(TimeSpan timeout, bool exitContext)
         {
             // A TimeSpan of -1 milliseconds waits indefinitely.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).GetResult(timeout, exitContext);
+            return _workItemResult.GetResult(timeout, exitContext);
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Utils.Threading
         {
             // Signalling cancelWaitHandle ends the wait with WorkItemCancelException; the work
             // item itself is not cancelled by this.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).GetResult(millisecondsTimeout, exitContext, cancelWaitHandle);
+            return _workItemResult.GetResult(millisecondsTimeout, exitContext, cancelWaitHandle);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Utils.Threading
         {
             // Can throw WorkItemTimeoutException, WorkItemCancelException, or whatever the work
             // item threw.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).GetResult(timeout, exitContext, cancelWaitHandle);
+            return _workItemResult.GetResult(timeout, exitContext, cancelWaitHandle);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Utils.Threading
         {
             // A false return only means the item had completed when checked; the result is subject
             // to races.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).Cancel();
+            return _workItemResult.Cancel();
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace Utils.Threading
         {
             // With abortExecution true, a running item may be interrupted with Thread.Interrupt;
             // an item still queued never starts.
-            return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).Cancel(abortExecution);
+            return _workItemResult.Cancel(abortExecution);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Utils.Threading
         public bool IsCompleted
         {
             // True for both completed and cancelled items; check IsCanceled to tell them apart.
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).IsCompleted; }
+            get { return _workItemResult.IsCompleted; }
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Utils.Threading
         /// </summary>
         public bool IsCanceled
         {
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).IsCanceled; }
+            get { return _workItemResult.IsCanceled; }
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Utils.Threading
         /// </summary>
         public object State
         {
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).State; }
+            get { return _workItemResult.State; }
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Utils.Threading
         /// </summary>
         public WorkItemPriority WorkItemPriority
         {
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).WorkItemPriority; }
+            get { return _workItemResult.WorkItemPriority; }
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Utils.Threading
         public object Result
         {
             // Reading Result blocks like GetResult() and rethrows the work item's exception.
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).Result; }
+            get { return _workItemResult.Result; }
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace Utils.Threading
         public object Exception
         {
             // Null when the work item finished without an exception.
-            get { return ((Amib.Threading.IWorkItemResult<object>)_workItemResult).Exception; }
+            get { return _workItemResult.Exception; }
         }
     }
 }

@@ -137,21 +137,17 @@ namespace Utils.Translation
 
 		static TranslationProviderLanguage()
 		{
-			TranslationProviderLanguage polishModel = new TranslationProviderLanguage();
-			polishModel.SetCultureInfo(new CultureInfo("pl-PL"));
-			Polish = polishModel;
+			Polish = new TranslationProviderLanguage();
+			Polish.SetCultureInfo(new CultureInfo("pl-PL"));
 
-			TranslationProviderLanguage engModel = new TranslationProviderLanguage();
-			engModel.SetCultureInfo(new CultureInfo("en-US"));
-			English = engModel;
+			English = new TranslationProviderLanguage();
+			English.SetCultureInfo(new CultureInfo("en-US"));
 
-			TranslationProviderLanguage frModel = new TranslationProviderLanguage();
-			frModel.SetCultureInfo(new CultureInfo("fr-FR"));
-			French = frModel;
+			French = new TranslationProviderLanguage();
+			French.SetCultureInfo(new CultureInfo("fr-FR"));
 
-			TranslationProviderLanguage deuModel = new TranslationProviderLanguage();
-			deuModel.SetCultureInfo(new CultureInfo("de-DE"));
-			German = deuModel;
+			German = new TranslationProviderLanguage();
+			German.SetCultureInfo(new CultureInfo("de-DE"));
 
 			VisibleLanguages = new List<TranslationProviderLanguage> { Polish, English, French, German };
 		}

@@ -114,13 +114,13 @@ namespace Welvetix.SmartTracing
                         outSW.Write(ResourceStrings.GetString(1462224792), Enum.ToObject(typeof(TraceEventType), structuredInfo.GetEventType()).ToString());
                         outSW.Write(ResourceStrings.GetString(1462224894));
                         outSW.Write(ResourceStrings.GetString(1462224839), structuredInfo.GetTime().ToString());
-                        outSW.Write(ResourceStrings.GetString(1462224701), (object)structuredInfo.GetDescription());
+                        outSW.Write(ResourceStrings.GetString(1462224701), structuredInfo.GetDescription());
                         outSW.Write(ResourceStrings.GetString(1462224646), structuredInfo.GetId().ToString());
-                        outSW.Write(ResourceStrings.GetString(1462224764), (object)structuredInfo.GetName(), (object)0, (object)structuredInfo.GetThreadId());
+                        outSW.Write(ResourceStrings.GetString(1462224764), structuredInfo.GetName(), 0, structuredInfo.GetThreadId());
                         outSW.Write(ResourceStrings.GetString(1462224560));
-                        outSW.Write(ResourceStrings.GetString(1462224515), (object)structuredInfo.GetUser());
+                        outSW.Write(ResourceStrings.GetString(1462224515), structuredInfo.GetUser());
                         outSW.Write(ResourceStrings.GetString(1462224608));
-                        outSW.Write(ResourceStrings.GetString(1462224624), (object)structuredInfo.GetHost());
+                        outSW.Write(ResourceStrings.GetString(1462224624), structuredInfo.GetHost());
                         outSW.Write(ResourceStrings.GetString(1462224431));
                         outSW.Flush();
                     }
