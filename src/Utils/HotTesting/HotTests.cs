@@ -47,7 +47,7 @@ namespace Utils.HotTesting
         /// <summary>
         /// Gets the severity.
         /// </summary>
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.StyleCop.CSharp.NativingCodeDocumentationRules", "SA1623:PropertySummaryDocumentationMustMatchAccessors", Justification = "Missing inheritDoc element.")]
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.StyleCop.CSharp.DocumentationRules", "SA1623:PropertySummaryDocumentationMustMatchAccessors", Justification = "Missing inheritDoc element.")]
         public TestSeverity Severity
         {
             get
@@ -59,7 +59,7 @@ namespace Utils.HotTesting
         /// <summary>
         /// Gets the dependency.
         /// </summary>
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.StyleCop.CSharp.NativingCodeDocumentationRules", "SA1623:PropertySummaryDocumentationMustMatchAccessors", Justification = "Missing inheritDoc element.")]
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.StyleCop.CSharp.DocumentationRules", "SA1623:PropertySummaryDocumentationMustMatchAccessors", Justification = "Missing inheritDoc element.")]
         public TestDependency Dependency
         {
             get

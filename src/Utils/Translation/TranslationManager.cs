@@ -10,14 +10,14 @@ namespace Utils.Translation
 	/// </summary>
 	public class TranslationManager
 	{
-		#region P_Fields
+		#region Fields
 
 		readonly ITranslationProvider _provider = new ResourceTranslationProvider();
 		CultureInfo _currentLanguage;
 
 		#endregion
 
-		#region P_Singleton
+		#region Singleton
 
 		static TranslationManager _instance;
 
@@ -32,7 +32,7 @@ namespace Utils.Translation
 
 		#endregion
 
-		#region P_Events
+		#region Events
 
 		public event EventHandler LanguageChanged;
 
@@ -44,7 +44,7 @@ namespace Utils.Translation
 
 		#endregion
 
-		#region P_methods
+		#region Methods
 
 		public CultureInfo CurrentLanguage
 		{
@@ -121,7 +121,7 @@ namespace Utils.Translation
 	/// </summary>
 	public sealed class TranslationProviderLanguage
 	{
-		#region F_Members
+		#region Fields
 
 		public static TranslationProviderLanguage Polish;
 		public static TranslationProviderLanguage English;
