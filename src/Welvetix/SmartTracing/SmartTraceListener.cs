@@ -70,9 +70,9 @@ namespace Welvetix.SmartTracing
         public override void TraceTransfer(TraceEventCache eventCache, string source, int id, string message, Guid relatedActivityId)
         {
             var now = eventCache.DateTime;
-            // Transfers are stored with level 0x1000 and carry the related activity id in the
-            // second Guid slot, which is Guid.Empty for every other record.
-            var lineToWrite = new SessionRecord(now, Trace.CorrelationManager.ActivityId, relatedActivityId, processName, Thread.CurrentThread.ManagedThreadId, machineName, message, 0x1000, source);
+            // Transfers are stored with the Transfer event type and carry the related activity id
+            // in the second Guid slot, which is Guid.Empty for every other record.
+            var lineToWrite = new SessionRecord(now, Trace.CorrelationManager.ActivityId, relatedActivityId, processName, Thread.CurrentThread.ManagedThreadId, machineName, message, (int)TraceEventType.Transfer, source);
             lineToWrite.WriteTo(stream);
         }
 
